@@ -23,6 +23,7 @@ internal static class CheatWatch
     static ClientManifest manifest;
     static Dictionary<string, bool> allowed;
     static int threadHits;
+    static List<ModRange> modules = new List<ModRange>();
     static int scanTick;
 
     public static string FindInjector()
@@ -75,6 +76,9 @@ internal static class CheatWatch
         // Reszta co ~6 s.
         if (scanTick % 4 != 0) return;
 
+        threadHits = OutsideThread(modules) ? threadHits + 1 : 0;
+        if (threadHits >= 2) { Cut("W grze dziala obcy kod. Gra zostala zamknieta.", game); return; }
+
         string extra = Vibe90Launcher.ForeignDuringPlay(gta, manifest);
         if (extra != null) { Cut("W folderze gry jest obcy plik: " + extra + ". Gra zostala zamknieta.", game); return; }
     }
@@ -119,14 +123,19 @@ internal static class CheatWatch
     // Biblioteka spoza folderu gry i spoza systemu.
     static string ForeignModule()
     {
-        IntPtr snap = CreateToolhelp32Snapshot(0x00000008 | 0x00000010, (uint)pid);
+        IntPtr snap = CreateToolhelp32Snapshot(SnapModule | SnapModule32, (uint)pid);
         if (snap == new IntPtr(-1)) return null;
+        modules.Clear();
         ModuleRow row = new ModuleRow();
         row.dwSize = (uint)Marshal.SizeOf(typeof(ModuleRow));
         string found = null;
         if (Module32First(snap, ref row))
             do
             {
+                ModRange range = new ModRange();
+                range.Base = row.modBaseAddr.ToInt64();
+                range.End = range.Base + row.modBaseSize;
+                modules.Add(range);
                 if (found == null && !AllowedModule(row.szExePath, row.szModule))
                     found = String.IsNullOrEmpty(row.szModule) ? row.szExePath : row.szModule;
             } while (Module32Next(snap, ref row));

@@ -51,6 +51,17 @@ internal sealed class LauncherRelease {
     public int size { get; set; }
 }
 
+internal sealed class JobResult {
+    public int ok { get; set; }
+    public int missing { get; set; }
+    public int mismatch { get; set; }
+    public int failed { get; set; }
+    public int foreign { get; set; }
+    public int updated { get; set; }
+    public List<string> lines { get; } = new List<string>();
+    public List<string> foreignPaths { get; } = new List<string>();
+}
+
 /// <summary>
 /// A slim gold bar with a gliding shine, painted directly (no child
 /// controls).
