@@ -6,7 +6,8 @@ using Xunit;
 
 public class WindowTests : IDisposable
 {
-    readonly Server server = new Server();
+    // Offers the launcher's own build: no update is due.
+    readonly Server server = new Server(Support.Exe, "2026.10.07.1102");
 
     public void Dispose()
     {
@@ -30,7 +31,7 @@ public class WindowTests : IDisposable
         Assert.Equal("ixbeno client data", File.ReadAllText(Path.Combine(game, "data", "ixbeno.dat")));
         foreach (string made in new[] { "Ixbeno.exe", "ixbeno/manifest.json", "vibe.sig", "ixbeno/binds.json" })
             Assert.True(File.Exists(Path.Combine(game, made)), made);
-        Assert.Contains("GET /client/launcher-latest.json", server.Log);
+        Assert.Matches("GET /client/launcher-latest.json HTTP/1.[01]\" 200", server.Log);
         Assert.DoesNotContain("Vibe90Setup", server.Log);
     }
 
@@ -74,6 +75,7 @@ public class WindowTests : IDisposable
         Assert.StartsWith("Nick: 3–20 znaków", shortNick);
         Assert.False(stampBefore);
         string[] stamp = File.ReadAllText(Path.Combine(game, "cef", "assets", "launcher.json")).Split(' ');
+        Assert.Equal(3, stamp.Length);
         Assert.Equal("2026.10.07.1102", stamp[0]);
         Assert.True(Math.Abs(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - long.Parse(stamp[1])) < 120);
         Assert.Contains("\"nick\":\"Jan_Kowal\"", File.ReadAllText(Path.Combine(home, ".config", "Ixbeno", "settings.json")));
