@@ -12,9 +12,8 @@ public class HeadlessTests
         Assert.Equal(2, Support.Run(exe, "--check \"" + client + "\"", out output));
 
         File.WriteAllText(Path.Combine(Path.GetDirectoryName(exe), "manifest.json"), Support.Manifest(client));
-        string game = Support.Game();
-        File.Copy(Path.Combine(client, "samp.dll"), Path.Combine(game, "samp.dll"));
-        Support.Write(game, "data/ixbeno.dat", "ixbeno client data");
+        string game = Support.Client();
+        Support.Write(game, "gta_sa.exe", "game");
         Assert.Equal(0, Support.Run(exe, "--check \"" + game + "\"", out output));
         Assert.Contains("ok 2 missing 0 mismatch 0 obce 0", output);
 

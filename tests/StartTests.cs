@@ -11,7 +11,7 @@ public class StartTests
     {
         Support.Home(null, Support.Temp());
         string offline = null, typed = null;
-        Form form = Window.Run(false, f =>
+        Window.Run(false, f =>
         {
             if (!Window.Status(f).StartsWith("Nie mogę połączyć się z ixbeno.example")) return false;
             offline = Window.Get<Button>(f, "repairButton").Visible ? Window.Get<Button>(f, "repairButton").Text : null;

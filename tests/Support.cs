@@ -171,8 +171,8 @@ static class Window
         return Get<Label>(form, "statusLabel").Text;
     }
 
-    public static object Call(Form form, string method)
+    public static void Call(Form form, string method)
     {
-        return form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+        form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
     }
 }

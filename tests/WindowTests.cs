@@ -99,8 +99,7 @@ public class WindowTests : IDisposable
                 Window.Get<TextBox>(form, "nickBox").Text = "Jan_Kowal";
                 Window.Call(form, "Play");
                 refused = Window.Status(form);
-                object manifest = form.GetType().GetField("manifest", System.Reflection.BindingFlags.NonPublic
-                    | System.Reflection.BindingFlags.Instance).GetValue(form);
+                object manifest = Window.Get<object>(form, "manifest");
                 var during = form.GetType().GetMethod("ForeignDuringPlay");
                 clean = (string)during.Invoke(null, new[] { game, manifest });
                 Support.Write(game, "cleo/x.cs", "cheat");
