@@ -864,6 +864,8 @@ sealed class Vibe90Launcher : Form
             else
             {
                 SetStatus("Pliki klienta są niekompletne. Kliknij SPRAWDŹ.", false);
+                ShowRepair(true);
+                repairButton.Text = "SPRAWDŹ";
             }
             return;
         }

@@ -83,6 +83,32 @@ public class WindowTests : IDisposable
     }
 
     [Fact]
+    public void PlayWithAChangedFileOffersTheCheckThatRepairsIt()
+    {
+        string game = Support.Game();
+        Support.Home(null, game);
+        string refused = null;
+        bool offered = false;
+        Form form = Window.Run(false, f =>
+        {
+            if (!Entered(f)) return false;
+            if (refused != null) return true;
+            Support.Write(game, "data/ixbeno.dat", "changed");
+            Window.Get<TextBox>(f, "nickBox").Text = "Jan_Kowal";
+            Window.Call(f, "Play");
+            refused = Window.Status(f);
+            Button repair = Window.Get<Button>(f, "repairButton");
+            offered = repair.Visible && repair.Text == "SPRAWDŹ";
+            repair.PerformClick();
+            return false;
+        });
+        Assert.Equal("Pliki klienta są niekompletne. Kliknij SPRAWDŹ.", refused);
+        Assert.True(offered);
+        Assert.True(Entered(form), Window.Status(form));
+        Assert.Equal("ixbeno client data", File.ReadAllText(Path.Combine(game, "data", "ixbeno.dat")));
+    }
+
+    [Fact]
     public void CheatWatchFindsAnInjectorAndForeignFiles()
     {
         string dir = Support.Temp();
