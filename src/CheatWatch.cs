@@ -66,21 +66,24 @@ internal static class CheatWatch
         try { game = Process.GetProcessById(pid); if (game.HasExited) { Stop(); return; } }
         catch (Exception) { Stop(); return; }
 
-        string bad = FindInjector();
-        if (bad != null) { Cut("Odpalony jest program " + bad + ". Gra zostala zamknieta.", game); return; }
+        using (game)
+        {
+            string bad = FindInjector();
+            if (bad != null) { Cut("Odpalony jest program " + bad + ". Gra zostala zamknieta.", game); return; }
 
-        string lib = ForeignModule();
-        if (lib != null) { Cut("W grze jest obca biblioteka: " + lib + ". Gra zostala zamknieta.", game); return; }
+            string lib = ForeignModule();
+            if (lib != null) { Cut("W grze jest obca biblioteka: " + lib + ". Gra zostala zamknieta.", game); return; }
 
-        scanTick++;
-        // Reszta co ~6 s.
-        if (scanTick % 4 != 0) return;
+            scanTick++;
+            // Reszta co ~6 s.
+            if (scanTick % 4 != 0) return;
 
-        threadHits = OutsideThread(modules) ? threadHits + 1 : 0;
-        if (threadHits >= 2) { Cut("W grze dziala obcy kod. Gra zostala zamknieta.", game); return; }
+            threadHits = OutsideThread(modules) ? threadHits + 1 : 0;
+            if (threadHits >= 2) { Cut("W grze dziala obcy kod. Gra zostala zamknieta.", game); return; }
 
-        string extra = Vibe90Launcher.ForeignDuringPlay(gta, manifest);
-        if (extra != null) { Cut("W folderze gry jest obcy plik: " + extra + ". Gra zostala zamknieta.", game); return; }
+            string extra = Vibe90Launcher.ForeignDuringPlay(gta, manifest);
+            if (extra != null) { Cut("W folderze gry jest obcy plik: " + extra + ". Gra zostala zamknieta.", game); return; }
+        }
     }
 
     static void Cut(string text, Process game)

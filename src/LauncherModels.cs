@@ -392,6 +392,7 @@ internal sealed class StageRail : Control {
         // An unchanged phase returns early, so the cached plate is not rebuilt needlessly.
         if (phase == next) return;
         phase = next;
+        if (plate != null) plate.Dispose();
         plate = null; // the rail column is redrawn for the new phase
         Invalidate();
     }
