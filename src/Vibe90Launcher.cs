@@ -492,7 +492,7 @@ sealed class Vibe90Launcher : Form
         }
 
         string nativeError;
-        bool native = IsSampDl(gtaDir, out nativeError);
+        bool native = IsSampDll(gtaDir, out nativeError);
 
         if (remoteSeen && source != null && outcome.foreign > 0)
         {
@@ -844,7 +844,7 @@ sealed class Vibe90Launcher : Form
             return;
         }
         string detail;
-        if (!IsSampDl(gtaDir, out detail))
+        if (!IsSampDll(gtaDir, out detail))
         {
             SetStatus(detail, false);
             return;
@@ -1001,7 +1001,7 @@ sealed class Vibe90Launcher : Form
             RefuseLaunch(result.foreignPaths, result.foreignPaths, false);
             return;
         }
-        if (left == 0 && IsSampDl(gtaDir, out nativeError))
+        if (left == 0 && IsSampDll(gtaDir, out nativeError))
         {
             SetStatus("Pliki sa na miejscu. Potwierdzam je z ixbeno.example...", true);
             EndJob();
@@ -2690,7 +2690,7 @@ sealed class Vibe90Launcher : Form
         return !string.IsNullOrEmpty(dir) && Directory.Exists(dir) && File.Exists(Path.Combine(dir, "gta_sa.exe"));
     }
 
-    static bool IsSampDl(string gta, out string detail)
+    static bool IsSampDll(string gta, out string detail)
     {
         detail = "Klient Ixbeno jest niekompletny.";
         string native = Path.Combine(gta, "samp.dll");
@@ -2861,7 +2861,7 @@ sealed class Vibe90Launcher : Form
             return 2;
         }
         string native;
-        bool ready = IsSampDl(gta, out native);
+        bool ready = IsSampDll(gta, out native);
         Console.WriteLine(native);
         int missing = 0;
         int mismatch = 0;
