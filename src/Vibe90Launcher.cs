@@ -460,9 +460,7 @@ sealed class Vibe90Launcher : Form
                 check = Repair(gtaDir, source);
             }
 
-            JobResult finalOutcome = check;
-            bool didUpdate = updated;
-            Ui(delegate() { FinishAuto(source, finalOutcome, didUpdate, true); });
+            Ui(delegate() { FinishAuto(source, check, updated, true); });
         }
         catch (Exception ex)
         {
@@ -1063,10 +1061,9 @@ sealed class Vibe90Launcher : Form
             if (step == files.Count || step % 8 == 0)
             {
                 string shown = entry.path;
-                int shownDone = step;
                 Ui(delegate()
                 {
-                    progress.Value = Math.Min(progress.Maximum, shownDone);
+                    progress.Value = Math.Min(progress.Maximum, step);
                     detailLabel.Text = shown;
                 });
             }
@@ -1107,10 +1104,9 @@ sealed class Vibe90Launcher : Form
 
             int step = i + 1;
             string shown = entry.path;
-            int shownDone = step;
             Ui(delegate()
             {
-                progress.Value = Math.Min(progress.Maximum, shownDone);
+                progress.Value = Math.Min(progress.Maximum, step);
                 if (problem != null)
                 {
                     detailLabel.Text = shown;
@@ -1594,12 +1590,11 @@ sealed class Vibe90Launcher : Form
         {
             failed.Add("inny\t" + ex.Message);
         }
-        int removedCount = removed;
         bool needAdmin = false;
         bool fileBusy = false;
         Ui(delegate()
         {
-            Log("Usunięto obce pliki: " + removedCount.ToString());
+            Log("Usunięto obce pliki: " + removed.ToString());
             for (int i = 0; i < failed.Count; i++)
             {
                 string why;
@@ -1616,7 +1611,7 @@ sealed class Vibe90Launcher : Form
                 Log("nie usunięto  " + name + "  " + RemoveWhyText(why));
             }
             EndJob();
-            if (removedCount == 0 && failed.Count > 0)
+            if (removed == 0 && failed.Count > 0)
             {
                 foreignTargets = targets;
                 foreignOffer = true;
