@@ -198,7 +198,7 @@ internal sealed class SheenButton : Button {
 
     protected override void OnPaint(PaintEventArgs e) {
         Graphics g = e.Graphics;
-        g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+        g.SmoothingMode = SmoothingMode.AntiAlias;
         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
         Rectangle r = new Rectangle(0, 0, Width - 1, Height - 1);
         Color face = Color.FromArgb(229, 169, 60);
@@ -277,7 +277,7 @@ internal sealed class InkButton : Button {
 
     protected override void OnPaint(PaintEventArgs e) {
         Graphics g = e.Graphics;
-        g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+        g.SmoothingMode = SmoothingMode.AntiAlias;
         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
         Color fill = Color.FromArgb(12, 13, 18);
         // Pressed wins over hot, so holding the button shows the warmest face.
@@ -346,9 +346,9 @@ internal sealed class StageRail : Control {
     /// <summary>
     /// Passed in by the caller; Dispose here does not release these fonts.
     /// </summary>
-    private readonly System.Drawing.Font displayFont;
-    private readonly System.Drawing.Font bodyFont;
-    private readonly System.Drawing.Font bodyBold;
+    private readonly Font displayFont;
+    private readonly Font bodyFont;
+    private readonly Font bodyBold;
     /// <summary>
     /// Parallel per-ember arrays, all 22 long and indexed together: x, y, rise per Advance call,
     /// and diameter; pa holds each ember's alpha.
@@ -367,7 +367,7 @@ internal sealed class StageRail : Control {
     private bool drag;
     private Point dragAt;
 
-    public StageRail(System.Drawing.Font displayFont, System.Drawing.Font bodyFont, System.Drawing.Font bodyBold) {
+    public StageRail(Font displayFont, Font bodyFont, Font bodyBold) {
         this.displayFont = displayFont;
         this.bodyFont = bodyFont;
         this.bodyBold = bodyBold;
@@ -380,7 +380,7 @@ internal sealed class StageRail : Control {
         // 0.12..0.5, diameter 1.1..3.3, alpha 18..65.
         Random r = new Random(90);
         for (int i = 0; i < px.Length; i++) {
-            px[i] = 18 + (float)r.NextDouble() * (330f);
+            px[i] = 18 + (float)r.NextDouble() * 330f;
             py[i] = (float)r.NextDouble() * 700f;
             pv[i] = 0.12f + (float)r.NextDouble() * 0.38f;
             pr[i] = 1.1f + (float)r.NextDouble() * 2.2f;
@@ -422,7 +422,7 @@ internal sealed class StageRail : Control {
         plate = new Bitmap(Width, Height);
         using (Graphics g = Graphics.FromImage(plate)) {
             g.Clear(Color.FromArgb(8, 9, 12));
-            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+            g.SmoothingMode = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
             using (SolidBrush aura = new SolidBrush(Color.FromArgb(36, 229, 169, 60))) {
                 g.FillEllipse(aura, -120, -80, 360, 280);
@@ -430,8 +430,8 @@ internal sealed class StageRail : Control {
             using (SolidBrush gold = new SolidBrush(Color.FromArgb(229, 169, 60)))
             using (SolidBrush pale = new SolidBrush(Color.FromArgb(244, 241, 234)))
             using (SolidBrush soft = new SolidBrush(Color.FromArgb(176, 168, 154)))
-            using (Font huge = new Font(displayFont.FontFamily, 54f, System.Drawing.FontStyle.Regular, GraphicsUnit.Point))
-            using (Font huge2 = new Font(displayFont.FontFamily, 72f, System.Drawing.FontStyle.Regular, GraphicsUnit.Point)) {
+            using (Font huge = new Font(displayFont.FontFamily, 54f, FontStyle.Regular, GraphicsUnit.Point))
+            using (Font huge2 = new Font(displayFont.FontFamily, 72f, FontStyle.Regular, GraphicsUnit.Point)) {
                 g.DrawString("LOS SANTOS", bodyBold, gold, 32f, 36f);
                 g.DrawString("NOVA", huge, pale, 28f, 58f);
                 g.DrawString("77", huge2, gold, 28f, 118f);

@@ -236,15 +236,15 @@ sealed class Vibe90Launcher : Form
         Graphics g = e.Graphics;
         g.SmoothingMode = SmoothingMode.AntiAlias;
         g.Clear(Ink);
-        using (Pen cut = new Pen(Color.FromArgb(229, 169, 60)))
+        using (Pen cut = new Pen(Gold))
         {
             g.DrawLine(cut, 380, 0, 380, Height);
         }
-        using (Pen frame = new Pen(Color.FromArgb(56, 229, 169, 60)))
+        using (Pen frame = new Pen(Color.FromArgb(56, Gold)))
         {
             g.DrawRectangle(frame, 0, 0, Width - 1, Height - 1);
         }
-        using (Pen inner = new Pen(Color.FromArgb(42, 229, 169, 60)))
+        using (Pen inner = new Pen(Color.FromArgb(42, Gold)))
         {
             g.DrawRectangle(inner, 408, 36, 668, 600);
         }
@@ -252,7 +252,7 @@ sealed class Vibe90Launcher : Form
         {
             g.FillEllipse(glow, Width - 460, -160, 560, 320);
         }
-        using (SolidBrush glow2 = new SolidBrush(Color.FromArgb(22, 229, 169, 60)))
+        using (SolidBrush glow2 = new SolidBrush(Color.FromArgb(22, Gold)))
         {
             g.FillEllipse(glow2, Width - 280, -110, 360, 220);
         }
@@ -1263,15 +1263,15 @@ sealed class Vibe90Launcher : Form
             object shell = Activator.CreateInstance(shellType);
             object link = shellType.InvokeMember(
                 "CreateShortcut",
-                System.Reflection.BindingFlags.InvokeMethod,
+                BindingFlags.InvokeMethod,
                 null,
                 shell,
                 new object[] { lnk });
             Type linkType = link.GetType();
-            linkType.InvokeMember("TargetPath", System.Reflection.BindingFlags.SetProperty, null, link, new object[] { exe });
-            linkType.InvokeMember("WorkingDirectory", System.Reflection.BindingFlags.SetProperty, null, link, new object[] { workDir });
-            linkType.InvokeMember("Description", System.Reflection.BindingFlags.SetProperty, null, link, new object[] { "ixbeno.example" });
-            linkType.InvokeMember("Save", System.Reflection.BindingFlags.InvokeMethod, null, link, null);
+            linkType.InvokeMember("TargetPath", BindingFlags.SetProperty, null, link, new object[] { exe });
+            linkType.InvokeMember("WorkingDirectory", BindingFlags.SetProperty, null, link, new object[] { workDir });
+            linkType.InvokeMember("Description", BindingFlags.SetProperty, null, link, new object[] { "ixbeno.example" });
+            linkType.InvokeMember("Save", BindingFlags.InvokeMethod, null, link, null);
         }
         catch (Exception)
         {
